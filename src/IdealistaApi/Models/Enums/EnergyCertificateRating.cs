@@ -1,0 +1,7 @@
+namespace IdealistaApi.Models.Enums
+{
+    public enum EnergyCertificateRating
+    {
+        A, B, C, D, E, F, G
+    }
+}
