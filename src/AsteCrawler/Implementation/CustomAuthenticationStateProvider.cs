@@ -1,20 +1,24 @@
 using APIModels.Account;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.JSInterop;
 using System.Security.Claims;
 using System.Text.Json;
 
 namespace AsteCrawler.Implementation
 {
-    public class CustomAuthenticationStateProvider : AuthenticationStateProvider
+    public class CustomAuthenticationStateProvider : AuthenticationStateProvider, IRemoteAuthenticationService<RemoteAuthenticationState>
     {
         private readonly TokenManager _tokenManager;
         private ClientUserSession _userSession;
+        private readonly NavigationManager _navigation;
 
-        public CustomAuthenticationStateProvider(TokenManager tokenManager, ClientUserSession userSession)
+        public CustomAuthenticationStateProvider(TokenManager tokenManager, ClientUserSession userSession, NavigationManager navigation)
         {
             _tokenManager = tokenManager;
             _userSession = userSession;
+            _navigation = navigation;
         }
 
         public override async Task<AuthenticationState> GetAuthenticationStateAsync()
@@ -84,5 +88,32 @@ namespace AsteCrawler.Implementation
             var anonymousUser = new ClaimsPrincipal(new ClaimsIdentity());
             NotifyAuthenticationStateChanged(Task.FromResult(new AuthenticationState(anonymousUser)));
         }
+
+        // Pagina /authentication/{action}: il login è quello dell'app (pagina /login), il logout rimuove il token
+        public async Task<RemoteAuthenticationResult<RemoteAuthenticationState>> SignInAsync(RemoteAuthenticationContext<RemoteAuthenticationState> context)
+        {
+            var state = await GetAuthenticationStateAsync();
+            if (state.User.Identity?.IsAuthenticated == true)
+            {
+                return new() { Status = RemoteAuthenticationStatus.Success, State = context.State };
+            }
+
+            _navigation.NavigateTo("/login");
+            return new() { Status = RemoteAuthenticationStatus.Redirect };
+        }
+
+        public async Task<RemoteAuthenticationResult<RemoteAuthenticationState>> SignOutAsync(RemoteAuthenticationContext<RemoteAuthenticationState> context)
+        {
+            await _tokenManager.RemoveTokenAsync();
+            _userSession.CurrentUser = null;
+            NotifyUserLogout();
+            return new() { Status = RemoteAuthenticationStatus.Success, State = context.State };
+        }
+
+        public Task<RemoteAuthenticationResult<RemoteAuthenticationState>> CompleteSignInAsync(RemoteAuthenticationContext<RemoteAuthenticationState> context)
+            => Task.FromResult(new RemoteAuthenticationResult<RemoteAuthenticationState> { Status = RemoteAuthenticationStatus.OperationCompleted });
+
+        public Task<RemoteAuthenticationResult<RemoteAuthenticationState>> CompleteSignOutAsync(RemoteAuthenticationContext<RemoteAuthenticationState> context)
+            => Task.FromResult(new RemoteAuthenticationResult<RemoteAuthenticationState> { Status = RemoteAuthenticationStatus.OperationCompleted });
     }
 }

@@ -1,5 +1,4 @@
 using APIModels.Account;
-using APIModels.UserService;
 using AsteCrawler.Implementation;
 using GridSystemInfrastructure.Response;
 using System.Net.Http.Json;

@@ -8,7 +8,8 @@ namespace AsteCrawler.Service.Common
         {
             var properties = from p in obj.GetType().GetProperties()
                              where p.GetValue(obj, null) != null
-                             select p.Name + "=" + HttpUtility.UrlEncode(p.GetValue(obj, null).ToString());
+                             from value in p.GetValue(obj, null) is IEnumerable<string> list ? list : new[] { p.GetValue(obj, null).ToString() }
+                             select p.Name + "=" + HttpUtility.UrlEncode(value);
 
             return string.Join("&", properties.ToArray());
         }
