@@ -1,6 +1,5 @@
 using APIModels.Aste;
 using APIModels.Aste.Allegati;
-using AsteCrawler.Implementation.Sources.Immobiliare;
 using AsteCrawler.Service;
 using CommonComponents.Modal;
 using GridSystemInfrastructure.Response;
@@ -175,5 +174,5 @@ public class Dashboard : ComponentBase
 
     [Inject] private AsteService AsteService { get; set; }
 
-    private Modal modalRef;
+    private CommonComponents.Modal.Modal modalRef;
 }

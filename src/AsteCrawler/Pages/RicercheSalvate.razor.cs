@@ -5,7 +5,6 @@ using AsteCrawler.Components;
 using AsteCrawler.Components.Aste;
 using AsteCrawler.Service;
 using GridSystemInfrastructure.Response;
-using IdealistaApi.Interface.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;

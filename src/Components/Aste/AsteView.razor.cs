@@ -25,7 +25,7 @@ namespace AsteCrawler.Components.Aste
         private string searchTerm = string.Empty;
         private string sortedBy = "Titolo";
         private bool ascending = true;
-        private Modal modalRef;
+        private CommonComponents.Modal.Modal modalRef;
         public List<string> Images { get; set; }
         private IEnumerable<Asta> FilteredAste
         {
@@ -43,6 +43,7 @@ namespace AsteCrawler.Components.Aste
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
+            Aste ??= [];
             builder.AddMarkupContent(0, "<h3>Ricerca e Ordinamento Aste</h3>");
 
             builder.OpenElement(1, "div");
@@ -157,7 +158,7 @@ namespace AsteCrawler.Components.Aste
             }
             builder.CloseElement();
 
-            builder.OpenComponent<Modal>(65);
+            builder.OpenComponent<CommonComponents.Modal.Modal>(65);
             builder.AddComponentParameter(66, "Title", "Foto");
             builder.AddComponentParameter(67, "ShowCloseButton", true);
             builder.AddComponentParameter(68, "Size", "modal-lg");
@@ -167,7 +168,7 @@ namespace AsteCrawler.Components.Aste
                 content.AddComponentParameter(1, "Images", Images);
                 content.CloseComponent();
             }));
-            builder.AddComponentReferenceCapture(70, component => modalRef = (Modal)component);
+            builder.AddComponentReferenceCapture(70, component => modalRef = (CommonComponents.Modal.Modal)component);
             builder.CloseComponent();
         }
 
