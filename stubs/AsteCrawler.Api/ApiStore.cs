@@ -77,7 +77,7 @@ namespace AsteCrawler.Api
                     AstePubblicate = m.AstePubblicate,
                     AsteAggiornate = m.AsteAggiornate
                 });
-                foreach (var asta in AsteSalvate.Values.Where(a => AggiornaScadenza(a).Scaduta))
+                foreach (var asta in AsteSalvate.Values.Where(a => AggiornaScadenza(a).Scaduta && a.AnnuncioAsta.Vendita.DataOraUdienza != default))
                 {
                     var giorno = asta.AnnuncioAsta.Vendita.DataOraUdienza.Date;
                     if (!giorni.ContainsKey(giorno))

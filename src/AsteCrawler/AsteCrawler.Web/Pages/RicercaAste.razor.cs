@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using APIModels.Aste.Ricerca.Response;
@@ -7,6 +8,7 @@ using System.Collections.Specialized;
 
 namespace AsteCrawler.Pages
 {
+    [Authorize]
     [Route("/ricerca-aste-giudiziarie")]
     public class RicercaAste : ComponentBase
     {
