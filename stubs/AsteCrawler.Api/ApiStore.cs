@@ -25,7 +25,7 @@ namespace AsteCrawler.Api
         private class FileCatalogo
         {
             public List<Inserzione> Aste { get; set; }
-            public Contact[] Contatti { get; set; }
+            public List<Contact> Contatti { get; set; }
         }
 
         private readonly Dictionary<DateTime, GacMetricsVm> metriche = new();
@@ -39,7 +39,7 @@ namespace AsteCrawler.Api
         }
 
         public List<Inserzione> Catalogo { get; }
-        public Contact[] Contatti { get; }
+        public List<Contact> Contatti { get; }
         public List<UserModelResource> Users { get; } = new();
         public Dictionary<Guid, Asta> AsteSalvate { get; } = new();
         public List<(Guid Id, DateTime Data)> Pubblicazioni { get; } = new();

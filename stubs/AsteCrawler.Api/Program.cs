@@ -185,7 +185,7 @@ api.MapGet("GAC/Setting", () => store.Setting);
 api.MapPost("GAC/Setting", (SettingVm setting) => store.Setting = setting);
 api.MapGet("idealista/connection", () => store.Connessione);
 api.MapPost("idealista/connection", (IdealistaConnectionVm connection) => store.Connessione = connection);
-api.MapGet("idealista/contacts", () => new ContactResponse { contacts = store.Contatti });
+api.MapGet("idealista/contacts", () => new ContactResponse { contacts = store.Contatti.ToArray() });
 
 // Utenti
 api.MapGet("user", (HttpRequest request) =>
