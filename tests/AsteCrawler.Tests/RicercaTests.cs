@@ -1,0 +1,117 @@
+using APIModels.Aste.Ricerca;
+using AsteCrawler.Components;
+using AsteCrawler.Components.Aste;
+using AsteCrawler.Pages;
+using AsteCrawler.Service;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using System.Text.Json;
+using Xunit;
+
+namespace AsteCrawler.Tests;
+
+public class RicercaTests : AppTestContext
+{
+    [Fact]
+    public async Task Search_page_runs_the_search_of_its_query_string()
+    {
+        await SignIn();
+        Service<NavigationManager>().NavigateTo("ricerca-aste-giudiziarie?Comune=Milano&PrezzoDa=20000");
+
+        var page = Render<RicercaAste>();
+
+        page.WaitForAssertion(() => Assert.Equal(["Appartamento", "Villa"], page.FindAll(".card-title").Select(t => t.TextContent)));
+    }
+
+    [Fact]
+    public async Task Search_form_saves_the_search_with_its_dates()
+    {
+        await SignIn();
+        var page = Render<RicercaAste>();
+        page.Find("#comune").Change("Roma");
+        page.Find("#salvaRicerca").Change(true);
+        page.Find("#end").Change("2027-01-31");
+        page.Find("form").Submit();
+
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".card-title").Count));
+        var ricerca = Assert.Single((await Service<RicercheAsteService>().GetRicercaAsteAsync(new RicercaAsteQuery { Page = 1, PageSize = 10 })).Items);
+        Assert.Equal(("Roma", new DateTime(2027, 1, 31), 2), (ricerca.Comune, ricerca.End, ricerca.Results.Count));
+    }
+
+    [Fact]
+    public async Task Results_are_selected_detailed_and_processed_into_complete_aste()
+    {
+        await SignIn();
+        var risultati = await Service<AsteService>().RicercaAsteAsync(new RicercaAsteGiudiziarie { Comune = "Milano" });
+        var list = Render<RicercaAsteListComponent>(p => p.Add(x => x.Aste, risultati.Items));
+
+        list.Find("button.btn-link").Click();
+        Assert.Equal(3, list.FindAll("ul li").Count);
+        list.Find(".card.selected").Click();
+        Assert.Equal(2, list.FindAll(".card.selected").Count);
+
+        list.FindAll("button.btn-primary")[1].Click();
+        Assert.Contains("Viale Monza 220", list.Find(".modal-body").TextContent);
+
+        list.Find(".process-button").Click();
+        list.WaitForAssertion(() => Assert.Equal("http://localhost/asteComplete", Service<NavigationManager>().Uri));
+        Assert.Equal(["Box auto in Viale Monza", "Villa con giardino"], Service<AstaStateService>().Aste.Select(a => a.AnnuncioAsta.Titolo));
+    }
+
+    [Fact]
+    public async Task Saved_searches_show_results_edit_and_search_again()
+    {
+        await SignIn();
+        await Service<AsteService>().RicercaAsteAsync(new RicercaAsteGiudiziarie { Comune = "Milano", SalvaRicerca = true, Start = DateTime.Today });
+        var page = Render<RicercheSalvate>();
+        page.WaitForAssertion(() => Assert.Equal("Milano", page.Find(".card-title").TextContent));
+
+        page.Find(".card-text button").Click();
+        Assert.Equal(3, page.FindAll(".modal .card").Count);
+        page.Find(".modal .btn-close").Click();
+
+        page.Find("button.btn-secondary").Click();
+        page.Find(".modal #prezzoDa").Change("20000");
+        await page.Find(".modal form").SubmitAsync();
+        Assert.Contains("20000", page.Find(".card-text").TextContent);
+        Assert.Equal(20000, Store.Ricerche.Single().PrezzoDa);
+
+        page.Find(".card-body > button.btn-link").Click();
+        Assert.Equal("http://localhost/ricerca-aste-giudiziarie?Comune=Milano&PrezzoDa=20000", Service<NavigationManager>().Uri);
+    }
+
+    [Fact]
+    public async Task Results_without_processing_filter_sort_and_show_details()
+    {
+        await SignIn();
+        var risultati = await Service<AsteService>().RicercaAsteAsync(new RicercaAsteGiudiziarie { Comune = "Milano" });
+        var list = Render<RicercaAsteListComponentNoProcess>(p => p.Add(x => x.Aste, risultati.Items));
+
+        list.FindAll("button.btn-secondary")[1].Click();
+        Assert.Equal(["Box", "Appartamento", "Villa"], list.FindAll(".card-title").Select(t => t.TextContent));
+
+        list.Find("input").Input("cipressi");
+        Assert.Equal("Villa", list.Find(".card-title").TextContent);
+
+        list.Find("button.btn-primary").Click();
+        Assert.Contains("Tribunale di Milano", list.Find(".modal-body").TextContent);
+    }
+
+    [Fact]
+    public async Task Metrics_chart_draws_six_series_per_day()
+    {
+        await SignIn();
+        await Service<AsteService>().RicercaAsteAsync(new RicercaAsteGiudiziarie { Comune = "Roma" });
+
+        var dashboard = Render<MetricsDashboard>();
+
+        dashboard.WaitForState(() => JSInterop.Invocations["createLineChart"].Count == 1);
+        var chart = JSInterop.VerifyInvoke("createLineChart");
+        Assert.Equal("metricsChart", chart.Arguments[0]);
+        var series = JsonSerializer.SerializeToElement(chart.Arguments[1]);
+        Assert.Equal(DateTime.Today.ToString("dd/MM/yyyy"), series.GetProperty("labels")[0].GetString());
+        var datasets = series.GetProperty("datasets").EnumerateArray().ToDictionary(d => d.GetProperty("label").GetString(), d => d.GetProperty("data")[0].GetInt32());
+        Assert.Equal(6, datasets.Count);
+        Assert.Equal((1, 2), (datasets["Numero Ricerche"], datasets["Risultati Ricerche"]));
+    }
+}
