@@ -65,3 +65,15 @@ public abstract class AppTestContext : BunitContext
         base.Dispose(disposing);
     }
 }
+
+/// <summary>Eventi che attendono il proprio render, anche quando il renderer è occupato da una risposta dell'API.</summary>
+internal static class ElementEvents
+{
+    public static Task ClickAsync(this AngleSharp.Dom.IElement element) => element.ClickAsync(new Microsoft.AspNetCore.Components.Web.MouseEventArgs());
+
+    public static Task SubmitAsync(this AngleSharp.Dom.IElement element) => element.SubmitAsync(EventArgs.Empty);
+
+    public static Task ChangeAsync(this AngleSharp.Dom.IElement element, object value) => EventHandlerDispatchExtensions.ChangeAsync(element, new Microsoft.AspNetCore.Components.ChangeEventArgs { Value = value });
+
+    public static Task InputAsync(this AngleSharp.Dom.IElement element, string value) => element.InputAsync(new Microsoft.AspNetCore.Components.ChangeEventArgs { Value = value });
+}

@@ -18,10 +18,10 @@ public class AsteTests : AppTestContext
     {
         await SignIn();
         var dashboard = Render<Dashboard>();
-        dashboard.Find("h3 button").Click();
-        dashboard.Find("#titolo").Change("Asta di prova");
-        dashboard.Find("#dataOraUdienza").Change("2030-05-01");
-        dashboard.Find("form").Submit();
+        await dashboard.Find("h3 button").ClickAsync();
+        await dashboard.Find("#titolo").ChangeAsync("Asta di prova");
+        await dashboard.Find("#dataOraUdienza").ChangeAsync("2030-05-01");
+        await dashboard.Find("form").SubmitAsync();
 
         dashboard.WaitForAssertion(() => Assert.Contains("shadow-blue", dashboard.Find(".asta-card").ClassName));
         var asta = Assert.Single(Store.AsteSalvate.Values);
@@ -33,13 +33,13 @@ public class AsteTests : AppTestContext
         dashboard.WaitForAssertion(() => Assert.Contains("shadow-green", dashboard.Find(".asta-card").ClassName));
         Assert.Single(Store.Pubblicazioni);
 
-        dashboard.FindAll(".action-container button")[2].Click();
+        await dashboard.FindAll(".action-container button")[2].ClickAsync();
         dashboard.WaitForAssertion(() => Assert.Empty(dashboard.FindAll(".asta-card")));
         Assert.Empty(Store.AsteSalvate);
     }
 
     [Fact]
-    public void Cards_filter_sort_colour_by_status_and_open_the_photos()
+    public async Task Cards_filter_sort_colour_by_status_and_open_the_photos()
     {
         var aste = new List<Asta>
         {
@@ -53,13 +53,13 @@ public class AsteTests : AppTestContext
         Assert.Equal(["Appartamento", "Box auto", "Negozio", "Villa al mare"], view.FindAll(".card-title").Select(t => t.TextContent.Replace("📸", "")));
         Assert.Equal(["shadow-blue", "shadow-green", "", "shadow-red"], view.FindAll(".asta-card").Select(c => c.ClassName.Replace("card asta-card", "").Trim()));
 
-        view.FindAll("button.btn-secondary")[1].Click();
+        await view.FindAll("button.btn-secondary")[1].ClickAsync();
         Assert.Equal(["Box auto", "Negozio", "Appartamento", "Villa al mare"], view.FindAll(".card-title").Select(t => t.TextContent.Replace("📸", "")));
 
-        view.Find("input").Input("mare");
+        await view.Find("input").InputAsync("mare");
         Assert.Equal("Villa al mare📸", view.Find(".card-title").TextContent);
 
-        view.Find(".card-title img").Click();
+        await view.Find(".card-title img").ClickAsync();
         Assert.Equal("http://foto/villa-al-mare.png", view.Find(".carousel img").GetAttribute("src"));
     }
 
@@ -77,18 +77,18 @@ public class AsteTests : AppTestContext
         await SignIn();
         Asta returned = null;
         var form = Render<AstaForm>(p => p.Add(x => x.OnAstaReturn, a => returned = a));
-        form.Find("#titolo").Change("Attico in centro");
-        form.Find("#prezzoBase").Change("99000");
-        form.Find("button.accordion-button").Click();
+        await form.Find("#titolo").ChangeAsync("Attico in centro");
+        await form.Find("#prezzoBase").ChangeAsync("99000");
+        await form.Find("button.accordion-button").ClickAsync();
         Assert.Contains("show", form.Find("#collapseFeatures").ClassName);
-        form.Find("#balcone").Change(true);
-        form.Find("select").Change("C");
+        await form.Find("#balcone").ChangeAsync(true);
+        await form.Find("select").ChangeAsync("C");
         form.FindComponent<InputFile>().UploadFiles(
             InputFileContent.CreateFromBinary([1, 2, 3], "uno.png", null, "image/png"),
             InputFileContent.CreateFromBinary([4, 5, 6], "due.png", null, "image/png"));
         form.WaitForAssertion(() => Assert.Equal(2, form.FindAll("img").Count));
-        form.FindAll("button.btn-danger")[1].Click();
-        form.Find("form").Submit();
+        await form.FindAll("button.btn-danger")[1].ClickAsync();
+        await form.Find("form").SubmitAsync();
 
         form.WaitForAssertion(() => Assert.NotNull(returned));
         Assert.NotEqual(Guid.Empty, returned.Id);
@@ -109,14 +109,14 @@ public class AsteTests : AppTestContext
         Assert.Equal(2, page.FindAll(".asta-card").Count);
         Assert.Equal(3, page.FindAll(".asta-card")[0].QuerySelectorAll(".action-container button").Length);
 
-        page.FindAll(".action-container button")[1].Click();
+        await page.FindAll(".action-container button")[1].ClickAsync();
         page.WaitForAssertion(() => Assert.Equal(4, page.FindAll(".asta-card")[0].QuerySelectorAll(".action-container button").Length));
         Assert.Single(Store.AsteSalvate);
 
-        page.FindAll(".action-container button")[0].Click();
+        await page.FindAll(".action-container button")[0].ClickAsync();
         Assert.Equal("Quadrilocale a Cinecittà", page.Find(".modal #titolo").GetAttribute("value"));
 
-        page.FindAll(".action-container button")[3].Click();
+        await page.FindAll(".action-container button")[3].ClickAsync();
         page.WaitForAssertion(() => Assert.Single(page.FindAll(".asta-card")));
         Assert.Empty(Store.AsteSalvate);
     }

@@ -28,10 +28,10 @@ public class RicercaTests : AppTestContext
     {
         await SignIn();
         var page = Render<RicercaAste>();
-        page.Find("#comune").Change("Roma");
-        page.Find("#salvaRicerca").Change(true);
-        page.Find("#end").Change("2027-01-31");
-        page.Find("form").Submit();
+        await page.Find("#comune").ChangeAsync("Roma");
+        await page.Find("#salvaRicerca").ChangeAsync(true);
+        await page.Find("#end").ChangeAsync("2027-01-31");
+        await page.Find("form").SubmitAsync();
 
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".card-title").Count));
         var ricerca = Assert.Single((await Service<RicercheAsteService>().GetRicercaAsteAsync(new RicercaAsteQuery { Page = 1, PageSize = 10 })).Items);
@@ -45,15 +45,15 @@ public class RicercaTests : AppTestContext
         var risultati = await Service<AsteService>().RicercaAsteAsync(new RicercaAsteGiudiziarie { Comune = "Milano" });
         var list = Render<RicercaAsteListComponent>(p => p.Add(x => x.Aste, risultati.Items));
 
-        list.Find("button.btn-link").Click();
+        await list.Find("button.btn-link").ClickAsync();
         Assert.Equal(3, list.FindAll("ul li").Count);
-        list.Find(".card.selected").Click();
+        await list.Find(".card.selected").ClickAsync();
         Assert.Equal(2, list.FindAll(".card.selected").Count);
 
-        list.FindAll("button.btn-primary")[1].Click();
+        await list.FindAll("button.btn-primary")[1].ClickAsync();
         Assert.Contains("Viale Monza 220", list.Find(".modal-body").TextContent);
 
-        list.Find(".process-button").Click();
+        await list.Find(".process-button").ClickAsync();
         list.WaitForAssertion(() => Assert.Equal("http://localhost/asteComplete", Service<NavigationManager>().Uri));
         Assert.Equal(["Box auto in Viale Monza", "Villa con giardino"], Service<AstaStateService>().Aste.Select(a => a.AnnuncioAsta.Titolo));
     }
@@ -66,17 +66,17 @@ public class RicercaTests : AppTestContext
         var page = Render<RicercheSalvate>();
         page.WaitForAssertion(() => Assert.Equal("Milano", page.Find(".card-title").TextContent));
 
-        page.Find(".card-text button").Click();
+        await page.Find(".card-text button").ClickAsync();
         Assert.Equal(3, page.FindAll(".modal .card").Count);
-        page.Find(".modal .btn-close").Click();
+        await page.Find(".modal .btn-close").ClickAsync();
 
-        page.Find("button.btn-secondary").Click();
-        page.Find(".modal #prezzoDa").Change("20000");
+        await page.Find("button.btn-secondary").ClickAsync();
+        await page.Find(".modal #prezzoDa").ChangeAsync("20000");
         await page.Find(".modal form").SubmitAsync();
         Assert.Contains("20000", page.Find(".card-text").TextContent);
         Assert.Equal(20000, Store.Ricerche.Single().PrezzoDa);
 
-        page.Find(".card-body > button.btn-link").Click();
+        await page.Find(".card-body > button.btn-link").ClickAsync();
         Assert.Equal("http://localhost/ricerca-aste-giudiziarie?Comune=Milano&PrezzoDa=20000", Service<NavigationManager>().Uri);
     }
 
@@ -87,13 +87,13 @@ public class RicercaTests : AppTestContext
         var risultati = await Service<AsteService>().RicercaAsteAsync(new RicercaAsteGiudiziarie { Comune = "Milano" });
         var list = Render<RicercaAsteListComponentNoProcess>(p => p.Add(x => x.Aste, risultati.Items));
 
-        list.FindAll("button.btn-secondary")[1].Click();
+        await list.FindAll("button.btn-secondary")[1].ClickAsync();
         Assert.Equal(["Box", "Appartamento", "Villa"], list.FindAll(".card-title").Select(t => t.TextContent));
 
-        list.Find("input").Input("cipressi");
+        await list.Find("input").InputAsync("cipressi");
         Assert.Equal("Villa", list.Find(".card-title").TextContent);
 
-        list.Find("button.btn-primary").Click();
+        await list.Find("button.btn-primary").ClickAsync();
         Assert.Contains("Tribunale di Milano", list.Find(".modal-body").TextContent);
     }
 

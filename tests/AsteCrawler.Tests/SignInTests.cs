@@ -11,27 +11,27 @@ namespace AsteCrawler.Tests;
 public class SignInTests : AppTestContext
 {
     [Fact]
-    public void Home_shows_login_then_the_dashboard_after_signing_in()
+    public async Task Home_shows_login_then_the_dashboard_after_signing_in()
     {
         var home = Render<Home>();
-        home.WaitForElement("#email").Change("admin@astecrawler.local");
-        home.Find("#password").Change("Admin!2024");
-        home.Find("form").Submit();
+        await home.WaitForElement("#email").ChangeAsync("admin@astecrawler.local");
+        await home.Find("#password").ChangeAsync("Admin!2024");
+        await home.Find("form").SubmitAsync();
 
         home.WaitForAssertion(() => Assert.Contains("crea asta", home.Markup), TimeSpan.FromSeconds(5));
         Assert.True(LocalStorage.ContainsKey("authToken"));
     }
 
     [Fact]
-    public void Login_shows_validation_messages_and_the_authentication_error()
+    public async Task Login_shows_validation_messages_and_the_authentication_error()
     {
         var login = Render<AsteCrawler.Components.Login>();
-        login.Find("form").Submit();
+        await login.Find("form").SubmitAsync();
         Assert.Equal(["L'email è obbligatoria", "La password è obbligatoria"], login.FindAll(".validation-message").Select(m => m.TextContent));
 
-        login.Find("#email").Change("admin@astecrawler.local");
-        login.Find("#password").Change("sbagliata");
-        login.Find("form").Submit();
+        await login.Find("#email").ChangeAsync("admin@astecrawler.local");
+        await login.Find("#password").ChangeAsync("sbagliata");
+        await login.Find("form").SubmitAsync();
 
         login.WaitForAssertion(() => Assert.Equal("Errore di autenticazione", login.Find(".alert-danger").TextContent));
         Assert.Empty(LocalStorage);
