@@ -121,6 +121,10 @@ api.MapPost("Aste", async (HttpRequest request) =>
 {
     var asta = await store.LeggiAsta(request);
     asta.Id = Guid.NewGuid();
+    if (asta.IdAsta == 0)
+    {
+        asta.IdAsta = store.Catalogo.Select(a => a.Riepilogo.IdAsta).Concat(store.AsteSalvate.Values.Select(a => a.IdAsta)).Max() + 1;
+    }
     store.AsteSalvate[asta.Id] = ApiStore.AggiornaScadenza(asta);
     store.Conta(m => m.AsteCreate++);
     return Results.Ok(new ResponseResult<Asta> { Data = asta });

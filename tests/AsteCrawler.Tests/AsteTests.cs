@@ -14,28 +14,33 @@ namespace AsteCrawler.Tests;
 public class AsteTests : AppTestContext
 {
     [Fact]
-    public async Task Dashboard_creates_saves_publishes_and_deletes_an_asta()
+    public async Task Dashboard_creates_saves_publishes_and_deletes_aste()
     {
         await SignIn();
         var dashboard = Render<Dashboard>();
-        await dashboard.Find("h3 button").ClickAsync();
-        await dashboard.Find("#titolo").ChangeAsync("Asta di prova");
-        await dashboard.Find("#dataOraUdienza").ChangeAsync("2030-05-01");
-        await dashboard.Find("form").SubmitAsync();
+        foreach (var titolo in new[] { "Casa A", "Casa B" })
+        {
+            await dashboard.Find("h3 button").ClickAsync();
+            await dashboard.Find("#titolo").ChangeAsync(titolo);
+            await dashboard.Find("#dataOraUdienza").ChangeAsync("2030-05-01");
+            await dashboard.Find("form").SubmitAsync();
+        }
 
-        dashboard.WaitForAssertion(() => Assert.Contains("shadow-blue", dashboard.Find(".asta-card").ClassName));
-        var asta = Assert.Single(Store.AsteSalvate.Values);
-        Assert.Equal("Asta di prova", asta.AnnuncioAsta.Titolo);
+        dashboard.WaitForAssertion(() => Assert.Equal(["Casa A", "Casa B"], dashboard.FindAll(".card-title").Select(t => t.TextContent.Replace("📸", ""))));
+        Assert.All(dashboard.FindAll(".asta-card"), c => Assert.Contains("shadow-blue", c.ClassName));
+        Assert.Equal(2, Store.AsteSalvate.Count);
 
-        await dashboard.FindAll(".action-container button")[1].ClickAsync(new());
+        await dashboard.FindAll(".action-container button")[5].ClickAsync(new());
         Assert.Equal(1, Store.Metriche().Single().AsteAggiornate);
-        await dashboard.FindAll(".action-container button")[3].ClickAsync(new());
-        dashboard.WaitForAssertion(() => Assert.Contains("shadow-green", dashboard.Find(".asta-card").ClassName));
+        await dashboard.FindAll(".action-container button")[7].ClickAsync(new());
+        dashboard.WaitForAssertion(() => Assert.Contains("shadow-green", dashboard.FindAll(".asta-card")[1].ClassName));
+        Assert.Equal(["Casa A", "Casa B"], dashboard.FindAll(".card-title").Select(t => t.TextContent.Replace("📸", "")));
+        Assert.Contains("shadow-blue", dashboard.Find(".asta-card").ClassName);
         Assert.Single(Store.Pubblicazioni);
 
-        await dashboard.FindAll(".action-container button")[2].ClickAsync();
-        dashboard.WaitForAssertion(() => Assert.Empty(dashboard.FindAll(".asta-card")));
-        Assert.Empty(Store.AsteSalvate);
+        await dashboard.FindAll(".action-container button")[6].ClickAsync();
+        dashboard.WaitForAssertion(() => Assert.Equal("Casa A📸", Assert.Single(dashboard.FindAll(".card-title")).TextContent));
+        Assert.Equal("Casa A", Assert.Single(Store.AsteSalvate.Values).AnnuncioAsta.Titolo);
     }
 
     [Fact]
