@@ -24,6 +24,7 @@ public class AsteTests : AppTestContext
             await dashboard.Find("#titolo").ChangeAsync(titolo);
             await dashboard.Find("#dataOraUdienza").ChangeAsync("2030-05-01");
             await dashboard.Find("form").SubmitAsync();
+            await dashboard.Find(".action-container button").ClickAsync();
         }
 
         dashboard.WaitForAssertion(() => Assert.Equal(["Casa A", "Casa B"], dashboard.FindAll(".card-title").Select(t => t.TextContent.Replace("📸", ""))));
@@ -90,7 +91,7 @@ public class AsteTests : AppTestContext
         await form.Find("select").ChangeAsync("C");
         form.FindComponent<InputFile>().UploadFiles(
             InputFileContent.CreateFromBinary([1, 2, 3], "uno.png", null, "image/png"),
-            InputFileContent.CreateFromBinary([4, 5, 6], "due.png", null, "image/png"));
+            InputFileContent.CreateFromBinary(new byte[600_000], "due.png", null, "image/png"));
         form.WaitForAssertion(() => Assert.Equal(2, form.FindAll("img").Count));
         await form.FindAll("button.btn-danger")[1].ClickAsync();
         await form.Find("form").SubmitAsync();

@@ -71,6 +71,11 @@ public class RicercaTests : AppTestContext
         await page.Find(".modal .btn-close").ClickAsync();
 
         await page.Find("button.btn-secondary").ClickAsync();
+        await page.Find(".modal #comune").ChangeAsync("Torino");
+        await page.Find(".modal button.btn-secondary").ClickAsync();
+        Assert.Equal("Milano", page.Find(".card-title").TextContent);
+
+        await page.Find("button.btn-secondary").ClickAsync();
         await page.Find(".modal #prezzoDa").ChangeAsync("20000");
         await page.Find(".modal form").SubmitAsync();
         Assert.Contains("20000", page.Find(".card-text").TextContent);

@@ -7,6 +7,7 @@ using AsteCrawler.Pages;
 using AsteCrawler.Service;
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using System.Reflection;
 using Xunit;
 
 namespace AsteCrawler.Tests;
@@ -19,7 +20,7 @@ public class ServiziTests : AppTestContext
         await SignIn();
         await Service<GACService>().SaveSettingAsync(new SettingVm { TitoloAggiuntivo = "Asta giudiziaria" });
         var page = Render<Settings>();
-        page.WaitForAssertion(() => Assert.Equal("Asta giudiziaria", page.FindAll("#clientId")[1].GetAttribute("value")));
+        page.WaitForAssertion(() => Assert.Equal("Asta giudiziaria", page.Find("#titoloAggiuntivo").GetAttribute("value")));
         Assert.Equal(3, page.FindAll("option").Count);
 
         await page.Find("form").SubmitAsync();
@@ -62,6 +63,9 @@ public class ServiziTests : AppTestContext
 
         Assert.Equal(["display: flex;"], styles);
         loader.WaitForAssertion(() => Assert.Equal("display: none;", loader.Find("div").GetAttribute("style")));
+
+        await DisposeComponentsAsync();
+        Assert.Null(typeof(LoadingService).GetField("OnHide", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Service<LoadingService>()));
     }
 
     [Fact]
@@ -77,6 +81,9 @@ public class ServiziTests : AppTestContext
         Service<ErrorNotificationService>().Show(new string('x', 300));
         notification.WaitForAssertion(() => Assert.Equal(250, notification.Find(".alert").TextContent.Length));
         notification.WaitForAssertion(() => Assert.Equal("display: none;", notification.Find("div").GetAttribute("style")), TimeSpan.FromSeconds(6));
+
+        await DisposeComponentsAsync();
+        Assert.Null(typeof(ErrorNotificationService).GetField("OnShow", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Service<ErrorNotificationService>()));
     }
 
     [Fact]

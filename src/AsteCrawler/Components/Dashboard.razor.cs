@@ -168,6 +168,19 @@ public class Dashboard : ComponentBase
 
     private void CreaAsta(MouseEventArgs obj)
     {
+        astaSelected = new()
+        {
+            AnnuncioAsta = new AnnuncioAsta
+            {
+                Vendita = new DettagliVendita(),
+                Bene = new DettagliBene()
+                {
+                    Catastali = new DatiCatastali()
+                },
+                Procedura = new DettagliProcedura()
+            },
+            Foto = new List<FotoAsta>()
+        };
         modalRef.Show();
     }
 

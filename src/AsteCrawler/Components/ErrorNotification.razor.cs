@@ -4,12 +4,13 @@ using Microsoft.AspNetCore.Components;
 namespace AsteCrawler.Components;
 
 [Route("/error-notification")]
-public class ErrorNotification : ComponentBase
+public class ErrorNotification : ComponentBase, IDisposable
 {
     [Inject] private ErrorNotificationService ErrorService { get; set; }
 
     private bool IsVisible { get; set; } = false;
     private string ErrorMessage { get; set; }
+    private int showCount;
 
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
@@ -50,8 +51,10 @@ public class ErrorNotification : ComponentBase
 
     private async Task HideAfterDelay()
     {
+        var current = ++showCount;
         await Task.Delay(5000);
-        Hide();
+        if (current == showCount)
+            Hide();
     }
 
     public void Dispose()

@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Components;
 
 namespace AsteCrawler.Components;
 
-public class Loader : ComponentBase
+public class Loader : ComponentBase, IDisposable
 {
     [Inject] private LoadingService LoadingService { get; set; } // Il tuo servizio di loading
 

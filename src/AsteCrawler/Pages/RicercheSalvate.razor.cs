@@ -1,4 +1,6 @@
 using System.Globalization;
+using System.Net;
+using System.Text.Json;
 using APIModels.Aste.Ricerca;
 using APIModels.Aste.Ricerca.Response;
 using AsteCrawler.Components;
@@ -42,7 +44,7 @@ namespace AsteCrawler.Pages
             builder.AddAttribute(2, "class", "row");
             builder.OpenElement(3, "div");
             builder.AddAttribute(4, "class", "col-12");
-            builder.AddAttribute(5, "style", "max-height=300px");
+            builder.AddAttribute(5, "style", "max-height: 300px");
             builder.OpenComponent<MetricsDashboard>(6);
             builder.CloseComponent();
             builder.CloseElement();
@@ -94,7 +96,7 @@ namespace AsteCrawler.Pages
 
             builder.OpenElement(23, "button");
             builder.AddAttribute(24, "class", "btn btn-primary mt-2");
-            builder.AddAttribute(25, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, EffettuaRicerca));
+            builder.AddAttribute(25, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { query.Page = 1; return EffettuaRicerca(); }));
             builder.AddContent(26, "Effettua Ricerca");
             builder.CloseElement();
 
@@ -370,7 +372,7 @@ namespace AsteCrawler.Pages
         }
         private void Modifica(RicercaAsteGiudiziarie item)
         {
-            currentItem = item;
+            currentItem = JsonSerializer.Deserialize<RicercaAsteGiudiziarie>(JsonSerializer.Serialize(item));
             isEditing = true;
         }
         private void OpenDetail(RicercaAsteGiudiziarie item)
@@ -418,7 +420,7 @@ namespace AsteCrawler.Pages
 
         private void AvviaRicerca(string comune, int prezzoDa)
         {
-            var url = $"/ricerca-aste-giudiziarie?Comune={comune}&PrezzoDa={prezzoDa}";
+            var url = $"/ricerca-aste-giudiziarie?Comune={WebUtility.UrlEncode(comune)}&PrezzoDa={prezzoDa}";
             NavigationManager.NavigateTo(url);
         }
     }

@@ -54,6 +54,7 @@ namespace AsteCrawler.Service
         public async Task LogoutAsync()
         {
             await _tokenManager.RemoveTokenAsync();
+            _userSession.CurrentUser = null;
         }
 
         // Chiamata API per registrazione

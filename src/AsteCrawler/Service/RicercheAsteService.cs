@@ -47,7 +47,7 @@ namespace AsteCrawler.Service
         /// <exception cref="HttpRequestException"></exception>
         public async Task<QueryResultResponse<RicercaAsteGiudiziarie>> GetRicercaAsteAsync(RicercaAsteQuery query)
         {
-            var par = $"?Comune={query.Comune}&PrezzoDa={query.PrezzoDa}&SortBy={query.SortBy}&IsSortAscending={query.IsSortAscending}&Page={query.Page}&PageSize={query.PageSize}";
+            var par = $"?Comune={System.Net.WebUtility.UrlEncode(query.Comune)}&PrezzoDa={query.PrezzoDa}&SortBy={query.SortBy}&IsSortAscending={query.IsSortAscending}&Page={query.Page}&PageSize={query.PageSize}";
             var response = await _httpClient.GetAsync($"api/RicercheSalvate{par}");
 
             if (response.IsSuccessStatusCode)

@@ -58,7 +58,7 @@ namespace AsteCrawler.Components.Aste
                 asta.UploadedFiles.Add(file);
                 
                 var buffer = new byte[file.Size];
-                await using var stream = file.OpenReadStream(512000);
+                await using var stream = file.OpenReadStream(10_485_760);
                 await stream.ReadExactlyAsync(buffer);
 
                 var dataUrl = "data:image/png;base64, " + Convert.ToBase64String(buffer);

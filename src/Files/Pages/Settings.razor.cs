@@ -50,7 +50,7 @@ namespace AsteCrawler.Pages
                 {
                     form.OpenElement(38, "div");
                     form.AddAttribute(39, "class", "form-group");
-                    form.AddMarkupContent(40, "<label for=\"defaultContactsId\">Default Contact</label>\r\n            ");
+                    form.AddMarkupContent(40, "<label for=\"DefaultContactId\">Default Contact</label>\r\n            ");
                     form.OpenComponent<InputSelect<long?>>(41);
                     form.AddComponentParameter(42, "id", "DefaultContactId");
                     form.AddComponentParameter(43, "class", "form-control");
@@ -112,10 +112,10 @@ namespace AsteCrawler.Pages
                 form.OpenComponent<ValidationSummary>(74);
                 form.CloseComponent();
                 form.AddMarkupContent(75, "\r\n\r\n    ");
-                AddTextInput<InputText>(form, 76, "clientId", "Titolo aggiuntivo",
+                AddTextInput<InputText>(form, 76, "titoloAggiuntivo", "Titolo aggiuntivo",
                     setting.TitoloAggiuntivo, value => setting.TitoloAggiuntivo = value, () => setting.TitoloAggiuntivo);
                 form.AddMarkupContent(85, "\r\n\r\n    ");
-                AddTextInput<InputTextArea>(form, 86, "clientSecret", "Descrizione aggiuntiva",
+                AddTextInput<InputTextArea>(form, 86, "descrizioneAggiuntiva", "Descrizione aggiuntiva",
                     setting.DescrizioneAggiuntiva, value => setting.DescrizioneAggiuntiva = value, () => setting.DescrizioneAggiuntiva);
                 form.AddMarkupContent(95, "   \r\n   \r\n\r\n    ");
                 form.AddMarkupContent(96, "<button type=\"submit\" class=\"btn btn-primary mt-2\">Salva</button>");
