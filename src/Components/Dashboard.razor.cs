@@ -21,7 +21,7 @@ public class Dashboard : ComponentBase
         __builder.AddAttribute(3, "class", "btn btn-link");
         __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(4, "onclick",
             Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(
-                (object)this, new System.Action<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this.CreaAsta)));
+                this, this.CreaAsta));
         __builder.AddMarkupContent(5, " crea asta ➕");
         __builder.CloseElement();
         __builder.CloseElement();
@@ -36,8 +36,8 @@ public class Dashboard : ComponentBase
                 Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<APIModels.Aste.Asta>(this.astaSelected));
             __builder2.AddComponentParameter(13, "OnAstaReturn",
                 Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<APIModels.Aste.Asta>>(
-                    Microsoft.AspNetCore.Components.EventCallback.Factory.Create<APIModels.Aste.Asta>((object)this,
-                        new System.Action<APIModels.Aste.Asta>(this.Callback))));
+                    Microsoft.AspNetCore.Components.EventCallback.Factory.Create<APIModels.Aste.Asta>(this,
+                        this.Callback)));
             __builder2.CloseComponent();
         }));
         __builder.AddComponentReferenceCapture(14, (__value) =>
@@ -73,7 +73,7 @@ public class Dashboard : ComponentBase
                 __builder2.AddAttribute(31, "class", "btn btn-link");
                 __builder2.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(32, "onclick",
                     Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this,
-                        () => Cancella(@asta.Id)));
+                        () => Cancella(asta.Id)));
                 __builder2.AddMarkupContent(33, "🗑️");
                 __builder2.CloseElement();
                 __builder2.AddMarkupContent(34, "\r\n\r\n        ");

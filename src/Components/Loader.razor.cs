@@ -5,7 +5,7 @@ namespace AsteCrawler.Components;
 
 public class Loader : ComponentBase, IDisposable
 {
-    [Inject] private LoadingService LoadingService { get; set; } // Il tuo servizio di loading
+    [Inject] private LoadingService LoadingService { get; set; }
 
     private bool IsLoading { get; set; } = false;
 

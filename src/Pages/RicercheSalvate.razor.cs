@@ -78,8 +78,8 @@ namespace AsteCrawler.Pages
             builder.OpenElement(10, "input");
             builder.AddAttribute(11, "class", "form-control");
             builder.AddAttribute(12, "placeholder", "Comune");
-            builder.AddAttribute(13, "value", BindConverter.FormatValue(query.Comune, (CultureInfo)null));
-            builder.AddAttribute(14, "onchange", EventCallback.Factory.CreateBinder(this, value => query.Comune = value, query.Comune, (CultureInfo)null));
+            builder.AddAttribute(13, "value", BindConverter.FormatValue(query.Comune));
+            builder.AddAttribute(14, "onchange", EventCallback.Factory.CreateBinder(this, value => query.Comune = value, query.Comune));
             builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
             builder.AddMarkupContent(15, "\r\n    ");
@@ -264,8 +264,8 @@ namespace AsteCrawler.Pages
             builder.OpenElement(121, "input");
             builder.AddAttribute(122, "id", "comune");
             builder.AddAttribute(123, "class", "form-control");
-            builder.AddAttribute(124, "value", BindConverter.FormatValue(currentItem.Comune, (CultureInfo)null));
-            builder.AddAttribute(125, "onchange", EventCallback.Factory.CreateBinder(this, value => currentItem.Comune = value, currentItem.Comune, (CultureInfo)null));
+            builder.AddAttribute(124, "value", BindConverter.FormatValue(currentItem.Comune));
+            builder.AddAttribute(125, "onchange", EventCallback.Factory.CreateBinder(this, value => currentItem.Comune = value, currentItem.Comune));
             builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
             builder.CloseElement();
@@ -347,7 +347,7 @@ namespace AsteCrawler.Pages
             builder.OpenElement(180, "div");
             builder.AddAttribute(181, "class", "modal-body");
             builder.OpenComponent<RicercaAsteListComponentNoProcess>(182);
-            builder.AddComponentParameter(183, "Aste", (IEnumerable<AstaResponseData>)currentItem.Results);
+            builder.AddComponentParameter(183, "Aste", currentItem.Results);
             builder.CloseComponent();
             builder.CloseElement();
 

@@ -20,7 +20,7 @@ namespace AsteCrawler.Pages
         [Inject] private GACService SettingsService { get; set; } = default!;
 
         private IdealistaConnectionVm connection = new IdealistaConnectionVm();
-        private APIModels.GAC.SettingVm setting = new SettingVm();
+        private SettingVm setting = new SettingVm();
         private Contact[] contacts;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -66,7 +66,7 @@ namespace AsteCrawler.Pages
                             {
                                 options.OpenElement(49, "option");
                                 options.AddAttribute(50, "selected");
-                                options.AddAttribute(51, "value", (object)contact.ContactId);
+                                options.AddAttribute(51, "value", contact.ContactId);
                                 options.AddContent(52, contact.Name);
                                 options.AddContent(53, " ");
                                 options.AddContent(54, contact.LastName);
@@ -75,7 +75,7 @@ namespace AsteCrawler.Pages
                             else
                             {
                                 options.OpenElement(55, "option");
-                                options.AddAttribute(56, "value", (object)contact.ContactId);
+                                options.AddAttribute(56, "value", contact.ContactId);
                                 options.AddContent(57, contact.Name);
                                 options.AddContent(58, " ");
                                 options.AddContent(59, contact.LastName);

@@ -37,7 +37,7 @@ public class RicercaAsteForm : ComponentBase
     {
         builder.OpenComponent<EditForm>(0);
         builder.AddComponentParameter(1, "Model", ricercaAsteGiudiziarie);
-        builder.AddComponentParameter(2, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, new Func<Task>(HandleValidSubmit)));
+        builder.AddComponentParameter(2, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleValidSubmit));
         builder.AddAttribute(3, "ChildContent", (RenderFragment<EditContext>)(context => formBuilder =>
         {
             formBuilder.OpenComponent<DataAnnotationsValidator>(4);
@@ -50,7 +50,7 @@ public class RicercaAsteForm : ComponentBase
             formBuilder.OpenComponent<MapboxAutocomplete>(9);
             formBuilder.AddComponentParameter(10, "ElementId", "comune");
             formBuilder.AddComponentParameter(11, "AccessToken", "YOUR_MAPBOX_ACCESS_TOKEN");
-            formBuilder.AddComponentParameter(12, "OnAddressSelected", EventCallback.Factory.Create<string>(this, new Func<string, Task>(OnSelectedAddressChanged)));
+            formBuilder.AddComponentParameter(12, "OnAddressSelected", EventCallback.Factory.Create<string>(this, OnSelectedAddressChanged));
             formBuilder.CloseComponent();
             formBuilder.CloseElement();
             formBuilder.AddMarkupContent(13, "\r\n\r\n    ");

@@ -66,10 +66,10 @@ namespace AsteCrawler.Components.Aste
             __builder.AddMarkupContent(2, "<h4>Riepilogo Aste Selezionate</h4> ");
             __builder.OpenElement(3, "button");
             __builder.AddAttribute(4, "type", "button");
-            __builder.AddAttribute(5, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Action(() =>
+            __builder.AddAttribute(5, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () =>
             {
                 ToggleSelectAll();
-            })));
+            }));
             __builder.AddAttribute(6, "class", "btn btn-link");
             __builder.AddMarkupContent(7, "☑️");
             __builder.CloseElement();
@@ -107,10 +107,10 @@ namespace AsteCrawler.Components.Aste
             __builder.AddMarkupContent(25, "\r\n        ");
             __builder.OpenElement(26, "button");
             __builder.AddAttribute(27, "class", "btn btn-secondary mt-2");
-            __builder.AddAttribute(28, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Action(() =>
+            __builder.AddAttribute(28, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () =>
             {
                 SortAsteBy("Categoria");
-            })));
+            }));
             if (sortedBy == "Categoria" && ascending)
             {
                 __builder.AddMarkupContent(29, "<i class=\"fa fa-sort-up\"></i>");
@@ -128,10 +128,10 @@ namespace AsteCrawler.Components.Aste
             __builder.AddMarkupContent(33, "\r\n        ");
             __builder.OpenElement(34, "button");
             __builder.AddAttribute(35, "class", "btn btn-secondary mt-2");
-            __builder.AddAttribute(36, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Action(() =>
+            __builder.AddAttribute(36, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () =>
             {
                 SortAsteBy("PrezzoBase");
-            })));
+            }));
             if (sortedBy == "PrezzoBase" && ascending)
             {
                 __builder.AddMarkupContent(37, "<i class=\"fa fa-sort-up\"></i>");
@@ -155,10 +155,10 @@ namespace AsteCrawler.Components.Aste
                 __builder.AddAttribute(44, "class", "col-md-4 mb-3");
                 __builder.OpenElement(45, "div");
                 __builder.AddAttribute(46, "class", $"card {GetCardClass(asta.IdAsta)}");
-                __builder.AddAttribute(47, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Action(() =>
+                __builder.AddAttribute(47, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () =>
                 {
                     ToggleSelectRow(asta.IdAsta);
-                })));
+                }));
                 __builder.OpenElement(48, "div");
                 __builder.AddAttribute(49, "class", "position-relative");
                 __builder.OpenElement(50, "div");
@@ -219,10 +219,10 @@ namespace AsteCrawler.Components.Aste
                 __builder.OpenElement(98, "button");
                 __builder.AddAttribute(99, "class", "btn btn-primary");
                 __builder.AddEventStopPropagationAttribute(100, "onclick", true);
-                __builder.AddAttribute(101, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Action(() =>
+                __builder.AddAttribute(101, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () =>
                 {
                     OpenDetail(asta);
-                })));
+                }));
                 __builder.AddContent(102, "Dettaglio");
                 __builder.CloseElement();
                 __builder.CloseElement();

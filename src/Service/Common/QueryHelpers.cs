@@ -1,4 +1,4 @@
-using System.Web; // Aggiunto per HttpUtility
+using System.Web;
 
 namespace AsteCrawler.Service.Common
 {
