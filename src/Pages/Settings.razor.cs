@@ -157,8 +157,8 @@ namespace AsteCrawler.Pages
 
         private async Task HandleValidSubmitSetting()
         {
-            var connectionStatus = await SettingsService.SaveSettingAsync(setting);
-            if (connectionStatus)
+            var settingStatus = await SettingsService.SaveSettingAsync(setting);
+            if (settingStatus)
                 Navigation.NavigateTo("/", forceLoad: false);
         }
     }

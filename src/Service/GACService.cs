@@ -33,9 +33,9 @@ namespace AsteCrawler.Service
             var response = await _httpClient.GetAsync("api/idealista/connection");
             response.EnsureSuccessStatusCode();
 
-            var contacts = await response.Content.ReadFromJsonAsync<APIModels.Idealista.IdealistaConnectionVm>();
+            var connection = await response.Content.ReadFromJsonAsync<APIModels.Idealista.IdealistaConnectionVm>();
 
-            return contacts;
+            return connection;
         }
 
         /// <summary>
@@ -74,9 +74,9 @@ namespace AsteCrawler.Service
             var response = await _httpClient.GetAsync("api/GAC/Setting");
             response.EnsureSuccessStatusCode();
 
-            var contacts = await response.Content.ReadFromJsonAsync<APIModels.GAC.SettingVm>();
+            var setting = await response.Content.ReadFromJsonAsync<APIModels.GAC.SettingVm>();
 
-            return contacts;
+            return setting;
         }
 
         /// <summary>
